@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Threading.Tasks;
+using System.Timers;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace PrivaLor.MenuPages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Request : ContentView
+    {
+        private Timer timerPopup;
+
+        public IList<songView> topTenSongs { get; set; }
+        public IList<songView> searchSongs { get; set; }
+        public Request()
+        {
+            InitializeComponent();
+
+            // One-shot, three-second timer. Setting Enabled starts it, and AutoReset false stops
+            // it after a single Elapsed.
+            timerPopup = new Timer();
+            timerPopup.Interval = 3000;
+            timerPopup.AutoReset = false;
+            timerPopup.Enabled = false;
+            timerPopup.Elapsed += new ElapsedEventHandler(TimerPopup_Elapsed);
+
+            musicList.IsVisible = false;
+            loadTopTenList();
+        }
+        private void TimerPopup_Elapsed(object sender, ElapsedEventArgs e)
+        {
+
+            // Elapsed fires on a thread-pool thread, so the popup must be touched on the UI
+            // thread.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // While the popup is visible, this call fades it out and ignores both arguments.
+                PopupMessage("", "");
+            });
+        }
+        private void searchSong_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            string searchResultString = searchSong.Text;
+            searchResultString = searchResultString.Trim();
+            // Whitespace-only input returns early and leaves both lists exactly as they were.
+            if (searchResultString == "")
+            {
+                return;
+            }
+
+            // A single character shows the top ten again. Two or more start a search into a fresh
+            // list.
+            if (searchResultString.Length > 1)
+            {
+                searchSongs = new List<songView>();
+                topTenContainer.IsVisible = false;
+
+                musicList.IsVisible = true;
+                searchResult(searchResultString);
+
+            } else {
+                topTenContainer.IsVisible = true;
+                musicList.IsVisible = false;
+
+            }
+        }
+
+        private async void searchResult(string search)
+        {
+            DataTable result = new DataTable();
+            RequestService service = new RequestService();
+
+            result = await service.SearchSong(search);
+            int index = 0;
+            if (result != null)
+            {
+                for (int i = 0; i < result.Rows.Count; i++)
+                {
+                    int songId = Convert.ToInt32(result.Rows[i]["ID"].ToString());
+                    string artist = result.Rows[i]["artist"].ToString();
+                    string title = result.Rows[i]["title"].ToString();
+                    // Duration is in seconds. For example, 215 gives minutes 3 and seconds 35,
+                    // shown as "Tijd: 03: 35".
+                    decimal toBeAlteredDuration = Convert.ToDecimal(result.Rows[i]["duration"]);
+                    int minutes = Convert.ToInt32(Math.Floor(toBeAlteredDuration / 60));
+                    int seconds = Convert.ToInt32(toBeAlteredDuration % 60);
+                    searchSongs.Add(new songView()
+                    {
+                        requestButton = "request_" + songId.ToString(),
+                        requestId = songId.ToString(),
+                        requestSongTitle = Functions.WordWrap(title, 48, true),
+                        requestSongArtist = Functions.WordWrap(artist, 33, true),
+                        requestTime = "Tijd: " + (minutes < 10 ? "0" + minutes.ToString() : minutes.ToString()) +  ": "  + (seconds < 10 ? "0" + seconds.ToString() : seconds.ToString()),
+                        Index = index
+                    });
+                    index++;
+                }
+
+
+                // searchSongs is a plain property with no change notification, so the list is
+                // handed to the view directly.
+                requestList.ItemsSource = searchSongs;
+            }
+        }
+
+        private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+
+
+        }
+
+
+        private async void loadTopTenList()
+        {
+            topTenSongs = new List<songView>();
+
+            // The inner join keeps only songs with at least one request. LIMIT 0, 10 returns at
+            // most ten rows, most requested first.
+            string selectTopTenQuery = "SELECT s.id AS ID, s.title, s.artist, COUNT(s.ID) as cnt FROM songs s INNER JOIN requests r ON s.ID = r.songID GROUP BY s.ID, s.artist, s.title ORDER BY cnt DESC LIMIT 0, 10;";
+            RequestService service = new RequestService();
+            DataTable result = new DataTable();
+            result = await service.getDataMusic(selectTopTenQuery);
+            int index = 0;
+            if (result != null)
+            {
+                for (int i = 0; i < result.Rows.Count; i++)
+                {
+                    string songId = result.Rows[i]["ID"].ToString();
+                    string songTitle = result.Rows[i]["title"].ToString();
+                    string songArtist = result.Rows[i]["artist"].ToString();
+                    // The request count is shown in the time slot, for example "12x".
+                    string songCount = result.Rows[i]["cnt"].ToString();
+
+                    topTenSongs.Add(new songView()
+                    {
+                        requestId = songId,
+                        requestSongTitle = Functions.WordWrap(songTitle, 48, true),
+                        requestSongArtist = Functions.WordWrap(songArtist, 33, true),
+                        requestTime = songCount + "x",
+                        requestButton = "request_" + songId,
+                        Index = index
+                    });
+                    index++;
+                }
+                // This replaces the view model set in XAML, so the topTenSongs binding resolves
+                // against this page.
+                BindingContext = this;
+            }
+        }
+
+        /// <summary>
+        /// Toggles the popup. When hidden, it shows with the given texts. When visible, it only
+        /// fades out. The first argument lands in popupHeader and the second in popupText.
+        /// </summary>
+        private async void PopupMessage(string message, string header)
+        {
+            if (popupMessage.IsVisible == false)
+            {
+                popupMessage.IsVisible = !popupMessage.IsVisible;  //Toggle popup message.
+                popupMessage.AnchorX = 0.5;
+                popupMessage.AnchorY = 0.5;
+
+                popupHeader.Text = message;
+                popupText.Text = header;
+
+                // define animations
+                
+                var nextAnimation = new Animation((f) => popupMessage.Scale = f, 0.5, 1, Easing.SinInOut);
+                // The frame starts at Scale 0 in XAML, so it stays invisible unless the scale
+                // animation runs. Both animations last 250 ms.
+                var scalebAnimation = new Animation((f) => popupMessage.Opacity = f, 0.2, 1, Easing.SinInOut);
+                nextAnimation.Commit(popupMessage, "popupScaleAnimation", 150, 250);
+                scalebAnimation.Commit(popupMessage, "popupFadeAnimation", 150, 250);
+                
+            } else {
+
+
+
+                // IsVisible is cleared only after the 200 ms fade completes, so the next call sees
+                // the popup as still visible until then.
+                await Task.WhenAny(
+                popupMessage.FadeTo(0, 200, Easing.SinInOut)
+                );
+
+                popupMessage.IsVisible = !popupMessage.IsVisible;  //Toggle popup message.
+            }
+        }
+        private async void Button_Clicked(object sender, EventArgs e)
+        {
+            string Artist = "";
+            string Title = "";
+
+            string requestSongId = ((Button)sender).ClassId;
+
+            // Artist and title are looked up only for the confirmation text. Once any search has
+            // run, searchSongs is non-null and only that list is searched. A miss leaves both
+            // strings empty.
+            if (searchSongs != null)
+            {
+                foreach(var song in searchSongs)
+                {
+                    if(song.requestButton == requestSongId)
+                    {
+                        Artist = song.requestSongArtist;
+                        Title = song.requestSongTitle;
+                        break;
+                    }
+                }
+            } else if (topTenSongs != null)
+            {
+                foreach (var song in topTenSongs)
+                {
+                    if (song.requestButton == requestSongId)
+                    {
+                        Artist = song.requestSongArtist;
+                        Title = song.requestSongTitle;
+                        break;
+                    }
+                }
+            }
+            
+            
+            int indexUnderscore = requestSongId.LastIndexOf("_");
+            // The id is whatever follows the last underscore in the ClassId, so "request_42" gives
+            // 42. A ClassId without a numeric tail fails the parse and the click does nothing.
+            if (int.TryParse(requestSongId.Substring(indexUnderscore + 1, requestSongId.Length - indexUnderscore - 1), out int songId))
+            {
+                RequestService service = new RequestService();
+
+                // The checks run in this order and the first match wins. requestSong is reached
+                // only when the song is not already requested, not recently played and its artist
+                // was not just played.
+                if ( await service.isRequested(songId))
+                {
+                    PopupMessage("Nummer onlangs aangevraagd", "Dit nummer is onlangs al aangevraagd en zal snel te horen zijn!");
+                    timerPopup.Enabled = true;
+                } else if (await service.isPlayed(songId))
+                {
+                    PopupMessage("Nummer onlangs gedraaid", "Jouw aanvraag is onlangs gedraaid." + Environment.NewLine + "Probeer het later nog eens!");
+                    timerPopup.Enabled = true;
+                } else if (await service.isArtistPlayed(songId))
+                {
+                    PopupMessage("Artiest onlangs gedraaid", "Er is onlangs al een nummer van deze artiest gedraaid." + Environment.NewLine + "Probeer het later nog eens");
+                    timerPopup.Enabled = true;
+                } else if (await service.requestSong(songId))
+                {
+                    PopupMessage("Nummer aangevraagd!", Artist + " - " + Title + " is aangevraagd!");
+                    timerPopup.Enabled = true;
+                } else
+                {
+                    PopupMessage("Oeps!", "Er is iets misgegaan bij het aanvragen van jouw nummer." + Environment.NewLine + "Probeer het zometeen nog eens!");
+                    timerPopup.Enabled = true;
+                }
+            }
+        }
+
+        private void requestList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+
+        }
+
+        public class songView
+        {
+            public int Index { get; set; }
+            public string requestId { get; set; }
+            public string requestSongTitle { get; set; }
+            public string requestSongArtist { get; set; }
+            public string requestTime { get; set; }
+            public string requestButton { get; set; }
+            public Color RowColor
+            {
+                get
+                {
+                    // Even indexes get the dark gray row and odd ones black, giving alternating
+                    // rows starting from index 0.
+                    if (this.Index % 2 == 0) //if even
+                        return Color.FromHex("#1D1D1D");
+                    else
+                        return Color.Black;
+                }
+            }
+        }
+    }
+}
