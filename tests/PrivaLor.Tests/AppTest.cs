@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Host;
 using MediaManager;
 using MySqlConnector;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -57,7 +59,23 @@ namespace PrivaLor.Tests
             return (T)Convert.ChangeType(new MySqlCommand(sql, connection).ExecuteScalar(), typeof(T));
         }
 
+        protected static void Song(int id, string artist, string title, string year = "1982", decimal duration = 240) =>
+            Sql("INSERT INTO songs (ID, artist, title, year, duration) VALUES (@p0, @p1, @p2, @p3, @p4)", id, artist, title, year, duration);
+
+        protected static void History(int trackId, string artist, string title, DateTime played, decimal duration, int songType = 0) =>
+            Sql("INSERT INTO history (trackID, artist, title, date_played, duration, song_type) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)",
+                trackId, artist, title, played, duration, songType);
+
+        protected static void Queue(int songId, string artist, string title) =>
+            Sql("INSERT INTO queuelist (songID, artist, title) VALUES (@p0, @p1, @p2)", songId, artist, title);
+
         protected void StartApp() => App = HostPlatform.Start();
+
+        /// <summary>The binding context of type T on the main page, the tab's content views included.</summary>
+        protected T ViewModel<T>() => Run(() => Descendants(App.MainPage).Select(element => element.BindingContext).OfType<T>().First());
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child));
 
         protected static T Run<T>(Func<T> function) => HostPlatform.Current.Invoke(function);
 
@@ -80,7 +98,7 @@ namespace PrivaLor.Tests
 
         protected void Type(string name, string text) => Run(() => Screen.Type(Find(name), text));
 
-        Xamarin.Forms.Element Find(string key) => Screen.Find(App, key) ?? throw new Exception(key + " is not on the screen:\n" + Screen.Show(App));
+        Element Find(string key) => Screen.Find(App, key) ?? throw new Exception(key + " is not on the screen:\n" + Screen.Show(App));
 
         /// <summary>Waits until the condition, checked on the main thread, holds; fails after 15 s.</summary>
         protected void WaitFor(Func<bool> condition, string what)

@@ -240,7 +240,7 @@ namespace PrivaLor.ViewModels
                                     return;
                                 }
                             }
-                            int Index = ShowHome[0].RowColor != Color.Black ? 1 : 0;
+                            int Index = ShowHome.Count > 0 && ShowHome[0].RowColor != Color.Black ? 1 : 0;
                             ShowHome.Insert(0, new HomeList() { SongArtist = artist, SongTitle = title, SongLength = "Duur: " + songLength, SongPlayed = "Nu", SongId = trackID, Index = Index });
                             if (ShowHome.Count > maxSongs)
                             {
@@ -283,7 +283,7 @@ namespace PrivaLor.ViewModels
 
             preQry = "SELECT * FROM programma WHERE (weekdag = WEEKDAY(NOW()) + 1) AND (CURTIME() BETWEEN start AND stop);";
             dataTable = await service.getDataWebsite(preQry);
-            if (dataTable.Rows.Count == 1)
+            if (dataTable?.Rows.Count == 1)
             {
                 string vanTijd = dataTable.Rows[0]["start"].ToString();
                 string totTijd = dataTable.Rows[0]["stop"].ToString();

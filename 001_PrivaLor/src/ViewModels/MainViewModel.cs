@@ -182,7 +182,7 @@ namespace PrivaLor.ViewModels
         /// Fills now/previous/next from the song history of the stored stream; null fields become
         /// empty strings so bindings never receive null.
         /// </summary>
-        private async void SetSongHistory()
+        private async System.Threading.Tasks.Task SetSongHistory()
         {
             SongHistory songHistory = new SongHistory();
             songHistory = await RequestService.GetSongHistory(Services.Settings.MelrorelStream());
@@ -309,8 +309,9 @@ namespace PrivaLor.ViewModels
         {
             if (MediaManager.CrossMediaManager.Current.IsPlaying())
             {
-                // Not awaited; the history request runs alongside the current-song request below.
-                SetSongHistory();
+                // Awaited, so the current song below is set last: for a commercial it blanks the
+                // now-on-air labels that the history has just filled.
+                await SetSongHistory();
 
 
                 RequestService requestService = new RequestService();
@@ -321,11 +322,10 @@ namespace PrivaLor.ViewModels
 
                 if (currentSong != null)
                 {
-                    // Index 0 is the title and index 1 the artist here, but addMessage below
-                    // receives index 0 as the artist name; any non-empty list must hold at least
-                    // two entries or this throws.
-                    MediaManager.CrossMediaManager.Current.Queue.Current.Title = currentSong.Count > 0 ? currentSong[0].ToString() : "Geen data";
-                    MediaManager.CrossMediaManager.Current.Queue.Current.Artist = currentSong.Count > 0 ? currentSong[1].ToString() : "Geen data";
+                    // Index 0 is the artist and index 1 the title, as addMessage below receives them;
+                    // any non-empty list must hold at least two entries or this throws.
+                    MediaManager.CrossMediaManager.Current.Queue.Current.Title = currentSong.Count > 0 ? currentSong[1].ToString() : "Geen data";
+                    MediaManager.CrossMediaManager.Current.Queue.Current.Artist = currentSong.Count > 0 ? currentSong[0].ToString() : "Geen data";
 
                     if (currentSong.Count > 0)
                     {
