@@ -339,7 +339,7 @@ namespace PrivaLor
             if (table.Rows.Count > 0)
             {
                 DateTime datum = System.Convert.ToDateTime(table.Rows[0]["requested"]);
-                double verschil = Math.Ceiling((System.DateTime.Now - datum).TotalMinutes);
+                double verschil = Math.Floor((System.DateTime.Now - datum).TotalMinutes);
                 if (System.Convert.ToInt32(verschil) < 55)
                 {
                     //Requested less then 55 min ago
@@ -366,7 +366,7 @@ namespace PrivaLor
             {
                 DateTime datum = System.Convert.ToDateTime(table.Rows[0]["requested"]);
                 DateTime dateNow = System.DateTime.Now;
-                double verschil = Math.Ceiling((dateNow - datum).TotalMinutes);
+                double verschil = Math.Floor((dateNow - datum).TotalMinutes);
                 if (System.Convert.ToInt32(verschil) < 55)
                 {
                     //artiest gespeeld
@@ -383,7 +383,7 @@ namespace PrivaLor
                 if (table.Rows.Count > 0)
                 {
                     datum = System.Convert.ToDateTime(table.Rows[0]["date_played"]);
-                    verschil = Math.Ceiling((dateNow - datum).TotalMinutes);
+                    verschil = Math.Floor((dateNow - datum).TotalMinutes);
                     if (System.Convert.ToInt32(verschil) < 55)
                     {
                         //songspeelt

@@ -195,9 +195,8 @@ namespace PrivaLor.MenuPages
 
             string requestSongId = ((Button)sender).ClassId;
 
-            // Artist and title are looked up only for the confirmation text. Once any search has
-            // run, searchSongs is non-null and only that list is searched. A miss leaves both
-            // strings empty.
+            // Artist and title are looked up only for the confirmation text: in the search results,
+            // then in the top ten when the search results don't hold the song.
             if (searchSongs != null)
             {
                 foreach(var song in searchSongs)
@@ -209,7 +208,8 @@ namespace PrivaLor.MenuPages
                         break;
                     }
                 }
-            } else if (topTenSongs != null)
+            }
+            if (Artist == "" && topTenSongs != null)
             {
                 foreach (var song in topTenSongs)
                 {
