@@ -3,17 +3,22 @@
 // its SynchronizationContext, timers, a ticker whose SystemEnabled is false (animations end at
 // once), runtime platform Android on a phone; system resources; pages marked IsPlatformEnabled, and
 // each alert printed and answered. An exception that reaches the loop ends the program with its
-// message, as on a phone. Settings (environment): PRIVALOR_API_URL, where the web API stand-in runs.
+// message, as on a phone. It points the app's web API requests and mail at the stand-ins of
+// stubs/Server, and trusts the certificate the mail server made. Settings (environment):
+// PRIVALOR_API_URL, PRIVALOR_SMTP_PORT and PRIVALOR_SMTP_CERT, as for stubs/Server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using PrivaLor;
+using PrivaLor.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -46,6 +51,9 @@ namespace Host
             if (Current == null)
             {
                 HttpClient.DefaultProxy = ApiProxy;
+                Settings.SmtpHost = "127.0.0.1";
+                Settings.SmtpPort = int.Parse(Setting("PRIVALOR_SMTP_PORT", "5025"));
+                ServicePointManager.ServerCertificateValidationCallback = TrustMailServer;
                 Current = new HostPlatform();
                 Device.PlatformServices = Current;
                 Device.SetIdiom(TargetIdiom.Phone);
@@ -56,7 +64,7 @@ namespace Host
                     {
                         Current.Alerts.Add(alert.Title + ": " + alert.Message);
                     }
-                    Console.WriteLine("Alert: " + alert.Title + ": " + alert.Message + " [" + alert.Accept + "]");
+                    Console.WriteLine("Alert: " + alert.Title + ": " + alert.Message + " [" + (alert.Accept ?? alert.Cancel) + "]");
                     alert.SetResult(true);
                 });
             }
@@ -83,6 +91,11 @@ namespace Host
         }
 
         public void Invoke(Action action) => Invoke(() => { action(); return true; });
+
+        /// <summary>Trusts what the system trusts, and the certificate that the mail server stand-in made.</summary>
+        static bool TrustMailServer(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) =>
+            errors == SslPolicyErrors.None || certificate.GetCertHashString() == X509CertificateLoader.LoadCertificateFromFile(
+                Setting("PRIVALOR_SMTP_CERT", Path.Combine(Path.GetTempPath(), "privalor-smtp.cer"))).GetCertHashString();
 
         static void EnablePages(Element element)
         {

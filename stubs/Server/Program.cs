@@ -11,6 +11,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using MimeKit;
 using MySqlConnector;
 using SmtpServer;
 using SmtpServer.Protocol;
@@ -82,16 +83,16 @@ public static class StationServer
         public X509Certificate2 Certificate { get; } = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
             .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
 
-        public List<string> Messages { get; } = new List<string>();
+        public List<MimeMessage> Messages { get; } = new List<MimeMessage>();
 
         public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
         {
-            string message = Encoding.UTF8.GetString(buffer.ToArray());
+            MimeMessage message = MimeMessage.Load(new MemoryStream(buffer.ToArray()));
             lock (Messages)
             {
                 Messages.Add(message);
             }
-            Console.WriteLine("Mail received:" + Environment.NewLine + message);
+            Console.WriteLine("Mail from " + message.From + " to " + message.To + ": " + message.Subject + Environment.NewLine + message.TextBody);
             return Task.FromResult(SmtpResponse.Ok);
         }
     }

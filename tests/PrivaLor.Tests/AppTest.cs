@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Host;
 using MediaManager;
@@ -70,6 +72,15 @@ namespace PrivaLor.Tests
             Sql("INSERT INTO queuelist (songID, artist, title) VALUES (@p0, @p1, @p2)", songId, artist, title);
 
         protected void StartApp() => App = HostPlatform.Start();
+
+        protected static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>The binding context of type T on the main page, the tab's content views included.</summary>
         protected T ViewModel<T>() => Run(() => Descendants(App.MainPage).Select(element => element.BindingContext).OfType<T>().First());

@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Host;
 using Xunit;
@@ -12,10 +10,7 @@ namespace PrivaLor.Tests
         [Fact]
         public void AnUnreachableWebApiShowsTheFoutjeAlertAndTheAppGoesOn()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            HostPlatform.ApiProxy.Address = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            listener.Stop();
+            HostPlatform.ApiProxy.Address = new Uri("http://127.0.0.1:" + FreePort());
             StartApp();
 
             WaitFor(() => Array.IndexOf(Alerts, "Foutje: Oeps, kon geen data ophalen. Probeer het zometeen nog eens...") >= 0, "the Foutje alert");

@@ -68,6 +68,12 @@ namespace PrivaLor.Services
 				Application.Current.SavePropertiesAsync();
 			}
 		}
+
+		/// <summary>
+		/// The mail server the contact form sends through: its own unless the host points it elsewhere.
+		/// </summary>
+		public static string SmtpHost { get; set; } = "smtp.mail.pcextreme.nl";
+		public static int SmtpPort { get; set; } = 587;
 		#endregion
 
 		#region Variables

@@ -28,6 +28,10 @@ namespace PrivaLor.ViewModels
 
         public ICommand TappedInfo => tapCommand;
 
+        public string clientName { get; set; }
+        public string clientEmail { get; set; }
+        public string clientMessage { get; set; }
+
         public async void SendEmail()
         {
             await SendMail();
@@ -37,17 +41,18 @@ namespace PrivaLor.ViewModels
     {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             MailMessage mail = new MailMessage();
-            SmtpClient SmtpServer = new SmtpClient("smtp.mail.pcextreme.nl");
+            SmtpClient SmtpServer = new SmtpClient(Settings.SmtpHost);
             mail.From = new MailAddress("app@sender.example");
             mail.To.Add("info@contact.example");
             mail.Subject = "Test email vanaf App";
-            mail.Body = "Een test email vanaf de app...";
+            mail.Body = "Naam: " + clientName + Environment.NewLine + "Email: " + clientEmail + Environment.NewLine + Environment.NewLine + clientMessage;
 
-            SmtpServer.Port = 587;
+            SmtpServer.Port = Settings.SmtpPort;
             SmtpServer.EnableSsl = true;
-            SmtpServer.Host = "smtp.mail.pcextreme.nl";
+            SmtpServer.Host = Settings.SmtpHost;
             SmtpServer.UseDefaultCredentials = false;
             SmtpServer.Credentials = new NetworkCredential("info@contact.example", "<SMTP_PASSWORD>");
+            await SmtpServer.SendMailAsync(mail);
 
             return true;
         }
