@@ -1,7 +1,32 @@
+#pragma warning disable 1591
+
 namespace PrivaLor.Droid {
     
     
+    /// <summary>
+    ///  リソース用クラスは、コンパイル済みアセット、UI リソース、その他のクラスへの
+    ///  ライブ参照が含まれている静的プロパティから構成されます。これらによって、
+    ///  型保護と IntelliSense のサポートがある
+    ///  リソースへのアクセスが提供されます。
+    ///  
+    ///  このクラスはアプリケーションのビルド時に自動的に再構築されます
+    ///  このクラスは手動で変更しないでください。
+    ///  </summary>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
     public partial class Resource {
+        static Resource() {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        public partial class Style {
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
         
         public partial class Styleable {
             
@@ -44,3 +69,4 @@ namespace PrivaLor.Droid {
         }
     }
 }
+#pragma warning restore 1591
