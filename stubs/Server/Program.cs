@@ -88,11 +88,11 @@ public static class StationServer
         public override Task<SmtpResponse> SaveAsync(ISessionContext context, IMessageTransaction transaction, ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
         {
             MimeMessage message = MimeMessage.Load(new MemoryStream(buffer.ToArray()));
+            Console.WriteLine("Mail from " + message.From + " to " + message.To + ": " + message.Subject + Environment.NewLine + message.TextBody);
             lock (Messages)
             {
                 Messages.Add(message);
             }
-            Console.WriteLine("Mail from " + message.From + " to " + message.To + ": " + message.Subject + Environment.NewLine + message.TextBody);
             return Task.FromResult(SmtpResponse.Ok);
         }
     }
