@@ -159,7 +159,14 @@ namespace PrivaLor
             {
                 List<int> Locations = new List<int>();
 
-                query += "WHERE ID IN (SELECT DISTINCT ID FROM songs WHERE artist LIKE '%" + search + "%' OR title LIKE '%" + search + "%' OR year = '" + search + "');";
+                // Each word must match the artist, the title or the year.
+                string woorden = "";
+                foreach (string zoekwoord in zoekwoorden)
+                {
+                    string woord = Mysql_real_escape_string(zoekwoord);
+                    woorden += "(artist LIKE '%" + woord + "%' OR title LIKE '%" + woord + "%' OR year = '" + woord + "') AND ";
+                }
+                query += "WHERE ID IN (SELECT DISTINCT ID FROM songs WHERE " + woorden + "(enabled = 1) AND (song_type = 0));";
 
                 table = await this.getDataMusic(query);
 
@@ -296,7 +303,16 @@ namespace PrivaLor
                 new KeyValuePair<string, string>("data", base64)
               });
 
-            HttpResponseMessage hrm = await client.PostAsync("http://www.music-api.example/inc/apiMusic.php", content);
+            HttpResponseMessage hrm;
+            try
+            {
+                hrm = await client.PostAsync("http://www.music-api.example/inc/apiMusic.php", content);
+            }
+            catch (Exception)
+            {
+                //Not sent: nothing stored
+                return 0;
+            }
 
             //CONTINUE...
             if (hrm.IsSuccessStatusCode)
@@ -362,45 +378,42 @@ namespace PrivaLor
             DataTable table = new DataTable();
             table = await rs.getDataMusic(query);
 
+            DateTime dateNow = System.DateTime.Now;
             if (table.Rows.Count > 0)
             {
                 DateTime datum = System.Convert.ToDateTime(table.Rows[0]["requested"]);
-                DateTime dateNow = System.DateTime.Now;
                 double verschil = Math.Floor((dateNow - datum).TotalMinutes);
                 if (System.Convert.ToInt32(verschil) < 55)
                 {
                     //artiest gespeeld
                     return true;
                 }
+            }
 
-                //als laatste aanvraag meer dan 1 uur geleden:
-                query = "SELECT h.ID, h.date_played FROM `history` h WHERE artist LIKE CONCAT('%', (SELECT artist FROM songs WHERE ID = "
-                            + id_song.ToString() + "), '%') ORDER BY date_played DESC LIMIT 1;";
-                RequestService rs2 = new RequestService();
+            //als laatste aanvraag meer dan 1 uur geleden, of nooit aangevraagd:
+            query = "SELECT h.ID, h.date_played FROM `history` h WHERE artist LIKE CONCAT('%', (SELECT artist FROM songs WHERE ID = "
+                        + id_song.ToString() + "), '%') ORDER BY date_played DESC LIMIT 1;";
+            RequestService rs2 = new RequestService();
 
-                table = await rs2.getDataMusic(query);
+            table = await rs2.getDataMusic(query);
 
-                if (table.Rows.Count > 0)
+            if (table.Rows.Count > 0)
+            {
+                DateTime datum = System.Convert.ToDateTime(table.Rows[0]["date_played"]);
+                double verschil = Math.Floor((dateNow - datum).TotalMinutes);
+                if (System.Convert.ToInt32(verschil) < 55)
                 {
-                    datum = System.Convert.ToDateTime(table.Rows[0]["date_played"]);
-                    verschil = Math.Floor((dateNow - datum).TotalMinutes);
-                    if (System.Convert.ToInt32(verschil) < 55)
-                    {
-                        //songspeelt
-                        return true;
-                    }
-                    else
-                    {
-                        //mag nummer aanvragen, nothing to do here
-                        return false;
-                    }
+                    //songspeelt
+                    return true;
                 }
                 else
                 {
-                    return true;
+                    //mag nummer aanvragen, nothing to do here
+                    return false;
                 }
             }
 
+            //nooit gespeeld: mag nummer aanvragen
             return false;
 
         }

@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using Host;
 using Xunit;
 
 namespace PrivaLor.Tests
@@ -49,6 +52,7 @@ namespace PrivaLor.Tests
             Sql("UPDATE songs SET enabled = 0 WHERE ID = 2");
             Song(3, "Gunsmoke", "Jingle");
             Sql("UPDATE songs SET song_type = 1 WHERE ID = 3");
+            Song(4, "Toto", "Africa");
             StartApp();
             Tap("Request");
             WaitFor(() => RequestTab.Contains("Top 10 requests"), "the top ten");
@@ -60,6 +64,21 @@ namespace PrivaLor.Tests
             Assert.Equal(found, RequestTab);
             Type("searchSong", "G");
             Assert.Equal("== Request ==" + Environment.NewLine + "Top 10 requests" + Environment.NewLine, RequestTab);
+
+            // A search overtaken by a newer one adds nothing to the newer list.
+            string toto = "== Request ==" + Environment.NewLine + "  Toto | Africa | Tijd: 04: 00 | [Request]" + Environment.NewLine;
+            Type("searchSong", "Guns");
+            Type("searchSong", "Toto");
+            WaitFor(() => RequestTab.Contains("Toto | Africa"), "the newer search");
+            Thread.Sleep(1000);
+            Assert.Equal(new[] { "Toto" }, Run(() => ViewModel<MenuPages.Request>().searchSongs.Select(song => song.requestSongArtist)));
+            Assert.Equal(toto, RequestTab);
+
+            // Each word matches on its own, and only enabled songs are found.
+            Type("searchSong", "Gun i");
+            WaitFor(() => RequestTab == found, "the enabled song matching both words");
+            Type("searchSong", "Toto");
+            WaitFor(() => RequestTab == toto, "Toto again");
             Type("searchSong", "Guns N' Roses");
             WaitFor(() => RequestTab == found, "the song with quotes in its name");
         }
@@ -76,7 +95,25 @@ namespace PrivaLor.Tests
             Tap("request_3");
             WaitFor(() => RequestTab.Contains("Nummer aangevraagd!" + Environment.NewLine + "Toto - Africa is aangevraagd!"), "the popup");
             Assert.Equal(1, Scalar<int>("SELECT COUNT(*) FROM requests WHERE songID = 3 AND username = 'Melrorel request' AND played = 0 AND requested > NOW() - INTERVAL 1 MINUTE"));
-            WaitFor(() => !RequestTab.Contains("Nummer aangevraagd!"), "the popup to hide");
+
+            // A second request while the popup shows shows its own popup, which hides in turn.
+            Tap("request_3");
+            WaitFor(() => RequestTab.Contains("Nummer onlangs aangevraagd"), "the second popup");
+            WaitFor(() => !RequestTab.Contains("Nummer onlangs aangevraagd"), "the popup to hide");
+        }
+
+        [Fact]
+        public void ARequestThatCannotBeSentShowsTheOepsPopup()
+        {
+            Song(3, "Toto", "Africa");
+            StartApp();
+            Tap("Request");
+            Type("searchSong", "Africa");
+            WaitFor(() => RequestTab.Contains("Toto | Africa"), "the song");
+            HostPlatform.ApiProxy.Address = new Uri("http://127.0.0.1:" + FreePort());
+
+            Tap("request_3");
+            WaitFor(() => RequestTab.Contains("Oeps!" + Environment.NewLine + "Er is iets misgegaan"), "the popup");
         }
 
         [Fact]
@@ -128,12 +165,20 @@ namespace PrivaLor.Tests
         [InlineData(56, 120, false)]
         [InlineData(120, 54, true)]
         [InlineData(120, 56, false)]
-        public async Task AnArtistCountsAsPlayedLatelyWhenRequestedOrPlayedLessThan55MinutesAgo(int requestedAgo, int playedAgo, bool lately)
+        [InlineData(null, 54, true)]
+        [InlineData(120, null, false)]
+        public async Task AnArtistCountsAsPlayedLatelyWhenRequestedOrPlayedLessThan55MinutesAgo(int? requestedAgo, int? playedAgo, bool lately)
         {
             Song(1, "Queen", "Bohemian Rhapsody");
             Song(2, "Queen", "Under Pressure");
-            Requested(2, DateTime.Now.AddMinutes(-requestedAgo));
-            History(2, "Queen", "Under Pressure", DateTime.Now.AddMinutes(-playedAgo), 248);
+            if (requestedAgo != null)
+            {
+                Requested(2, DateTime.Now.AddMinutes(-requestedAgo.Value));
+            }
+            if (playedAgo != null)
+            {
+                History(2, "Queen", "Under Pressure", DateTime.Now.AddMinutes(-playedAgo.Value), 248);
+            }
             StartApp();
 
             Assert.Equal(lately, await new RequestService().isArtistPlayed(1));

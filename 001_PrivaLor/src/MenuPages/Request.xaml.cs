@@ -37,7 +37,7 @@ namespace PrivaLor.MenuPages
             // thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                // While the popup is visible, this call fades it out and ignores both arguments.
+                // Empty texts fade the popup out.
                 PopupMessage("", "");
             });
         }
@@ -45,8 +45,9 @@ namespace PrivaLor.MenuPages
         {
             string searchResultString = searchSong.Text;
             searchResultString = searchResultString.Trim();
-            // Whitespace-only input returns early and leaves both lists exactly as they were.
-            if (searchResultString == "")
+            // Whitespace-only input returns early and leaves both lists exactly as they were. An
+            // empty box shows the top ten again.
+            if (searchResultString == "" && searchSong.Text != "")
             {
                 return;
             }
@@ -72,10 +73,12 @@ namespace PrivaLor.MenuPages
         {
             DataTable result = new DataTable();
             RequestService service = new RequestService();
+            IList<songView> songs = searchSongs;
 
             result = await service.SearchSong(search);
             int index = 0;
-            if (result != null)
+            // A newer search has started a fresh list since, so this search's late results are dropped.
+            if (result != null && songs == searchSongs)
             {
                 for (int i = 0; i < result.Rows.Count; i++)
                 {
@@ -152,14 +155,16 @@ namespace PrivaLor.MenuPages
         }
 
         /// <summary>
-        /// Toggles the popup. When hidden, it shows with the given texts. When visible, it only
-        /// fades out. The first argument lands in popupHeader and the second in popupText.
+        /// Shows the popup with the given texts, also over one still shown, and stops the pending
+        /// hide so that the caller starts it anew. Empty texts only fade it out. The first argument
+        /// lands in popupHeader and the second in popupText.
         /// </summary>
         private async void PopupMessage(string message, string header)
         {
-            if (popupMessage.IsVisible == false)
+            if (message != "")
             {
-                popupMessage.IsVisible = !popupMessage.IsVisible;  //Toggle popup message.
+                timerPopup.Stop();
+                popupMessage.IsVisible = true;  //Show popup message.
                 popupMessage.AnchorX = 0.5;
                 popupMessage.AnchorY = 0.5;
 
@@ -179,13 +184,12 @@ namespace PrivaLor.MenuPages
 
 
 
-                // IsVisible is cleared only after the 200 ms fade completes, so the next call sees
-                // the popup as still visible until then.
+                // IsVisible is cleared only after the 200 ms fade completes.
                 await Task.WhenAny(
                 popupMessage.FadeTo(0, 200, Easing.SinInOut)
                 );
 
-                popupMessage.IsVisible = !popupMessage.IsVisible;  //Toggle popup message.
+                popupMessage.IsVisible = false;  //Hide popup message.
             }
         }
         private async void Button_Clicked(object sender, EventArgs e)
