@@ -33,18 +33,35 @@ namespace PrivaLor.Tests
         }
 
         [Fact]
-        public void WhenTheSongIsUpANewerOneComesOnTopAndOneShownIsNotRepeated()
+        public void SongsPlayedAfterAStartWithFewerThanTwoAreShown()
         {
+            History(1, "Artist 1", "Title 1", DateTime.Now.AddMinutes(-10), 185);
+            StartApp();
+            Thread.Sleep(2000);
+
+            History(2, "Artist 2", "Title 2", DateTime.Now.AddMinutes(-6), 185);
+            History(3, "Artist 3", "Title 3", DateTime.Now.AddMinutes(-3), 185);
+            WaitFor(() => Home.ShowHome.Count == 3, "three songs");
+        }
+
+        [Fact]
+        public void WhenTheSongIsUpANewerOneComesOnTopWithTheProgrammeThenOnAirAndOneShownIsNotRepeated()
+        {
+            Sql("INSERT INTO programma (weekdag, start, stop, foto, programma, dj) VALUES (WEEKDAY(NOW()) + 1, '00:00:00', ADDTIME(CURTIME(), '01:00:00'), @p0, @p1, @p2)",
+                "jan.jpg", "Ochtendshow", "DJ Jan");
             DateTime start = DateTime.Now.AddMinutes(-20);
             for (int i = 1; i <= 3; i++)
             {
                 History(i, "Artist " + i, "Title " + i, start.AddMinutes(4 * i), 185);
             }
             StartApp();
-            WaitFor(() => Home.ShowHome.Count == 3, "three songs");
+            WaitFor(() => Home.ShowHome.Count == 3 && Home.programData.Count == 1, "three songs");
 
+            // The next programme comes on air, and with it a newer song.
+            Sql("UPDATE programma SET stop = ADDTIME(stop, '01:00:00'), dj = @p0", "DJ Piet");
             History(4, "Artist 4", "Title 4", DateTime.Now, 200);
             WaitFor(() => Home.ShowHome.Count == 4, "the newer song");
+            WaitFor(() => Home.programData.Count == 1 && Home.programData[0].Dj == "DJ Piet", "the next programme");
             Assert.Equal(new[] { "Artist 4", "Artist 3", "Artist 2", "Artist 1" }, Home.ShowHome.Select(song => song.SongArtist));
             Assert.Equal(new[] { "Nu", start.AddMinutes(12).ToString("HH:mm") }, Home.ShowHome.Take(2).Select(song => song.SongPlayed));
 

@@ -33,8 +33,8 @@ namespace PrivaLor.MenuPages
                 // With power 1 the loop adds 500/1, giving a 2000 ms slide.
                 uint msFormula = uint.Parse(formula.ToString());
                 var viewCell = sender as ViewCell;
-                // Rows start one display height (pixels over Scale) below their place.
-                viewCell.View.TranslationY = DeviceDisplay.MainDisplayInfo.Height / this.Scale;
+                // Rows start one display height (pixels over density) below their place.
+                viewCell.View.TranslationY = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
                 await viewCell.View.TranslateTo(0, 0, msFormula, Easing.BounceIn);
             }
         }

@@ -144,7 +144,7 @@ namespace PrivaLor.ViewModels
                 }
                 uint powered = uint.Parse(animation.ToString());
                 var viewCell = sender as ViewCell;
-                viewCell.View.TranslationY = DeviceDisplay.MainDisplayInfo.Height / Scale;
+                viewCell.View.TranslationY = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
                 await viewCell.View.TranslateTo(0, 0, powered, Easing.BounceIn);
             }
         }
@@ -273,6 +273,12 @@ namespace PrivaLor.ViewModels
                         }
                     }
                 }
+                else
+                {
+                    // Fewer than two songs yet: asked again later.
+                    songTimer.Interval = 10000;
+                    songTimer.Enabled = true;
+                }
             }
             else
             {
@@ -287,19 +293,21 @@ namespace PrivaLor.ViewModels
             {
                 string vanTijd = dataTable.Rows[0]["start"].ToString();
                 string totTijd = dataTable.Rows[0]["stop"].ToString();
-                string fotoKlant = dataTable.Rows[0]["foto"].ToString();
+                string fotoKlant = dataTable.Rows[0]["foto"].ToString() != "" ? dataTable.Rows[0]["foto"].ToString() : "unkown-person.gif";
                 string programmaNaam = dataTable.Rows[0]["programma"].ToString();
                 string[] splituk = totTijd.Split(':');
 
                 int seconds = splituk.Length == 2 ? 59 : Convert.ToInt32(splituk[2]);
-                DateTime nadate = new DateTime(dateNow.Year, dateNow.Month, dateNow.Day, Convert.ToInt32(splituk[0]), Convert.ToInt32(splituk[1]), seconds);
+                DateTime nadate = DateTime.Today.Add(new TimeSpan(Convert.ToInt32(splituk[0]), Convert.ToInt32(splituk[1]), seconds));
 
+                // dateNow is a minute past the end of the programme last shown here (at first, the
+                // start time), so a programme on air that ends later is a new one.
                 TimeSpan verschil = (nadate - dateNow);
-                if (verschil.Seconds < 0)
+                if (verschil.TotalSeconds > 0)
                 {
                     dateNow = nadate.AddMinutes(1);
                     programData.Clear();
-                    programData.Add(new ProgramDatas() { Dj = dataTable.Rows[0]["dj"].ToString(), From = vanTijd, To = totTijd, ProgramImage = fotoKlant, ProgramTitle = programmaNaam });
+                    programData.Add(new ProgramDatas() { Dj = dataTable.Rows[0]["dj"].ToString(), From = vanTijd, To = totTijd, ProgramImage = "http://www.radiostation.example/media/images/" + fotoKlant, ProgramTitle = programmaNaam });
                 }
             }
         }
