@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Host;
 using MediaManager;
 using MediaManager.Library;
 using PrivaLor.ViewModels;
@@ -49,7 +51,7 @@ namespace PrivaLor.Tests
         }
 
         [Fact]
-        public void TheCountdownHoldsAtZeroOnceTheSongShouldHaveEnded()
+        public void TheCountdownHoldsAtZeroOnceTheSongShouldHaveEndedAndTheNextLookupSetsTheLabelsOnTheMainThread()
         {
             History(5, "Toto", "Africa", DateTime.Now.AddMinutes(-10), 60);
             StartApp();
@@ -57,6 +59,25 @@ namespace PrivaLor.Tests
             Tap("btnPushPlay");
             WaitFor(() => Player.trackCounter == "- 0:00", "the countdown at 0:00");
             Assert.Equal("Toto - Africa", Player.lblSongInfo);
+
+            // The song has ended, so the song-info timer looks again 6 s later.
+            List<string> offMainThread = new List<string>();
+            Player.PropertyChanged += (sender, e) =>
+            {
+                if (HostPlatform.Current.IsInvokeRequired)
+                {
+                    lock (offMainThread)
+                    {
+                        offMainThread.Add(e.PropertyName);
+                    }
+                }
+            };
+            History(6, "Queen", "Under Pressure", DateTime.Now, 248);
+            WaitFor(() => Player.lblSongInfo == "Queen - Under Pressure" && Player.lblTitlePrevious == "Africa", "the next song");
+            lock (offMainThread)
+            {
+                Assert.Empty(offMainThread);
+            }
         }
     }
 }

@@ -54,11 +54,12 @@ namespace PrivaLor.ViewModels
 
         /// <summary>
         /// Fires once at the expected end of the current song (or after a fallback delay) to fetch
-        /// the next song's data.
+        /// the next song's data. It runs on a thread-pool thread, so the lookup that sets the bound
+        /// labels runs on the main thread.
         /// </summary>
         private void TimerSongInfo_Elapsed(object sender, ElapsedEventArgs e)
         {
-            setSongTitle();
+            Device.BeginInvokeOnMainThread(setSongTitle);
             timerSongInfo.Enabled = false;
         }
         /// <summary>
@@ -125,8 +126,8 @@ namespace PrivaLor.ViewModels
                         string title = args.MediaItem.Title;
                         string artist = args.MediaItem.Artist;
                     };
-                    // The countdown only starts when Play returned an item; a null item leaves the
-                    // button and timer untouched.
+                    // The countdown starts when Play returned an item (the Playing state starts it
+                    // too, and Stopped stops it); a null item leaves the button and timer untouched.
                     timerCountdown.Enabled = true;
                 }
             }
@@ -147,6 +148,7 @@ namespace PrivaLor.ViewModels
             {
                 mediaStateImage = "media_stop_red";
                 playImage = mediaStateImage;
+                timerCountdown.Enabled = true;
 
                 setSongTitle();
             }
@@ -159,6 +161,7 @@ namespace PrivaLor.ViewModels
                 mediaStateImage = "media_play_green";
                 playImage = mediaStateImage;
                 lblSongInfo = "Stream gestopt";
+                timerCountdown.Enabled = false;
                 // The player is no longer playing here, so this call only disables the song-info
                 // timer.
                 setSongTitle();
@@ -346,9 +349,9 @@ namespace PrivaLor.ViewModels
                         dtStartOfSong = Convert.ToDateTime(currentSong[2]);
                         var secs = currentSong[3].ToString();
                         // The duration may use a dot as decimal separator; it is switched to a
-                        // comma so nl-NL parsing reads "183.5" as 183.5, not 1835.
+                        // comma so nl-NL parsing, or nfi's elsewhere, reads "183.5" as 183.5, not 1835.
                         secs = secs.Replace(".", ",");
-                        startTimestamp = Convert.ToDecimal((culture.Name == "nl-NL") ? secs : currentSong[3].ToString(nfi));
+                        startTimestamp = (culture.Name == "nl-NL") ? Convert.ToDecimal(secs) : Convert.ToDecimal(secs, nfi);
                         dtStartOfSong = dtStartOfSong.AddSeconds(Convert.ToDouble(startTimestamp));
                         var diffInMilliseconds = (dtStartOfSong - dtToday).TotalMilliseconds;
                         // A 10-second margin so the next lookup falls after the server has
