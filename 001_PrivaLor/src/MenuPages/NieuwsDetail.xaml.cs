@@ -63,7 +63,7 @@ namespace PrivaLor.MenuPages
                     string newsTitle = requestedData.Rows[i]["title"].ToString();                    //Read out the Header
                     string newsDescription = requestedData.Rows[i]["entry"].ToString();              //Read out the body text
                     string newsImage = "http://www.stationsite.example/media/images/" + defaultImage;   //Complete the path to the news picture
-                    DateTime newsDate = Convert.ToDateTime(requestedData.Rows[0]["date_entered"]);  //Convert the date
+                    DateTime newsDate = Convert.ToDateTime(requestedData.Rows[i]["date_entered"]);  //Convert the date
                     //Add the news item
                     newsDetail.Add(new newsDetails()
                     {
