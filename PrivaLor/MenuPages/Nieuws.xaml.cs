@@ -24,9 +24,9 @@ namespace PrivaLor.MenuPages
 
         private async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var comment = new NieuwsDetail(Convert.ToInt32(((NieuwsViewModel.News)e.Item).NewsId));
+            var detailPage = new NieuwsDetail(Convert.ToInt32(((NieuwsViewModel.News)e.Item).NewsId));
             // Wrapping the page in a NavigationPage gives the modal its own navigation stack.
-            await Navigation.PushModalAsync(new NavigationPage(comment));
+            await Navigation.PushModalAsync(new NavigationPage(detailPage));
             this.isSelected = false;
 
         }

@@ -87,9 +87,9 @@ namespace PrivaLor.MenuPages
                     string title = result.Rows[i]["title"].ToString();
                     // Duration is in seconds. For example, 215 gives minutes 3 and seconds 35,
                     // shown as "Tijd: 03: 35".
-                    decimal toBeAlteredDuration = Convert.ToDecimal(result.Rows[i]["duration"]);
-                    int minutes = Convert.ToInt32(Math.Floor(toBeAlteredDuration / 60));
-                    int seconds = Convert.ToInt32(toBeAlteredDuration % 60);
+                    decimal duration = Convert.ToDecimal(result.Rows[i]["duration"]);
+                    int minutes = Convert.ToInt32(Math.Floor(duration / 60));
+                    int seconds = Convert.ToInt32(duration % 60);
                     searchSongs.Add(new songView()
                     {
                         requestButton = "request_" + songId.ToString(),
@@ -156,29 +156,28 @@ namespace PrivaLor.MenuPages
 
         /// <summary>
         /// Shows the popup with the given texts, also over one still shown, and stops the pending
-        /// hide so that the caller starts it anew. Empty texts only fade it out. The first argument
-        /// lands in popupHeader and the second in popupText.
+        /// hide so that the caller starts it anew. Empty texts only fade it out.
         /// </summary>
-        private async void PopupMessage(string message, string header)
+        private async void PopupMessage(string header, string message)
         {
-            if (message != "")
+            if (header != "")
             {
                 timerPopup.Stop();
                 popupMessage.IsVisible = true;  //Show popup message.
                 popupMessage.AnchorX = 0.5;
                 popupMessage.AnchorY = 0.5;
 
-                popupHeader.Text = message;
-                popupText.Text = header;
+                popupHeader.Text = header;
+                popupText.Text = message;
 
                 // define animations
                 
-                var nextAnimation = new Animation((f) => popupMessage.Scale = f, 0.5, 1, Easing.SinInOut);
+                var scaleAnimation = new Animation((f) => popupMessage.Scale = f, 0.5, 1, Easing.SinInOut);
                 // The frame starts at Scale 0 in XAML, so it stays invisible unless the scale
                 // animation runs. Both animations last 250 ms.
-                var scalebAnimation = new Animation((f) => popupMessage.Opacity = f, 0.2, 1, Easing.SinInOut);
-                nextAnimation.Commit(popupMessage, "popupScaleAnimation", 150, 250);
-                scalebAnimation.Commit(popupMessage, "popupFadeAnimation", 150, 250);
+                var fadeAnimation = new Animation((f) => popupMessage.Opacity = f, 0.2, 1, Easing.SinInOut);
+                scaleAnimation.Commit(popupMessage, "popupScaleAnimation", 150, 250);
+                fadeAnimation.Commit(popupMessage, "popupFadeAnimation", 150, 250);
                 
             } else {
 

@@ -41,18 +41,18 @@ namespace PrivaLor.ViewModels
     {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             MailMessage mail = new MailMessage();
-            SmtpClient SmtpServer = new SmtpClient(Settings.SmtpHost);
+            SmtpClient smtpClient = new SmtpClient(Settings.SmtpHost);
             mail.From = new MailAddress("app@sender.example");
             mail.To.Add("info@contact.example");
             mail.Subject = "Test email vanaf App";
             mail.Body = "Naam: " + clientName + Environment.NewLine + "Email: " + clientEmail + Environment.NewLine + Environment.NewLine + clientMessage;
 
-            SmtpServer.Port = Settings.SmtpPort;
-            SmtpServer.EnableSsl = true;
-            SmtpServer.Host = Settings.SmtpHost;
-            SmtpServer.UseDefaultCredentials = false;
-            SmtpServer.Credentials = new NetworkCredential("info@contact.example", "<SMTP_PASSWORD>");
-            await SmtpServer.SendMailAsync(mail);
+            smtpClient.Port = Settings.SmtpPort;
+            smtpClient.EnableSsl = true;
+            smtpClient.Host = Settings.SmtpHost;
+            smtpClient.UseDefaultCredentials = false;
+            smtpClient.Credentials = new NetworkCredential("info@contact.example", "<SMTP_PASSWORD>");
+            await smtpClient.SendMailAsync(mail);
 
             return true;
         }

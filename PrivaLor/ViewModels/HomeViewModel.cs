@@ -142,10 +142,10 @@ namespace PrivaLor.ViewModels
                     int step = i + 1;
                     animation += 500 / (step * step);
                 }
-                uint powered = uint.Parse(animation.ToString());
+                uint msAnimation = uint.Parse(animation.ToString());
                 var viewCell = sender as ViewCell;
                 viewCell.View.TranslationY = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
-                await viewCell.View.TranslateTo(0, 0, powered, Easing.BounceIn);
+                await viewCell.View.TranslateTo(0, 0, msAnimation, Easing.BounceIn);
             }
         }
 
@@ -295,17 +295,17 @@ namespace PrivaLor.ViewModels
                 string totTijd = dataTable.Rows[0]["stop"].ToString();
                 string fotoKlant = dataTable.Rows[0]["foto"].ToString() != "" ? dataTable.Rows[0]["foto"].ToString() : "unkown-person.gif";
                 string programmaNaam = dataTable.Rows[0]["programma"].ToString();
-                string[] splituk = totTijd.Split(':');
+                string[] stopParts = totTijd.Split(':');
 
-                int seconds = splituk.Length == 2 ? 59 : Convert.ToInt32(splituk[2]);
-                DateTime nadate = DateTime.Today.Add(new TimeSpan(Convert.ToInt32(splituk[0]), Convert.ToInt32(splituk[1]), seconds));
+                int seconds = stopParts.Length == 2 ? 59 : Convert.ToInt32(stopParts[2]);
+                DateTime stopDate = DateTime.Today.Add(new TimeSpan(Convert.ToInt32(stopParts[0]), Convert.ToInt32(stopParts[1]), seconds));
 
                 // dateNow is a minute past the end of the programme last shown here (at first, the
                 // start time), so a programme on air that ends later is a new one.
-                TimeSpan verschil = (nadate - dateNow);
+                TimeSpan verschil = (stopDate - dateNow);
                 if (verschil.TotalSeconds > 0)
                 {
-                    dateNow = nadate.AddMinutes(1);
+                    dateNow = stopDate.AddMinutes(1);
                     programData.Clear();
                     programData.Add(new ProgramDatas() { Dj = dataTable.Rows[0]["dj"].ToString(), From = vanTijd, To = totTijd, ProgramImage = "http://www.radiostation.example/media/images/" + fotoKlant, ProgramTitle = programmaNaam });
                 }

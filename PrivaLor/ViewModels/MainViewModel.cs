@@ -339,7 +339,7 @@ namespace PrivaLor.ViewModels
 
                         CultureInfo culture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
                         culture.NumberFormat.NumberDecimalSeparator = ",";
-                        decimal startTimestamp;
+                        decimal duration;
                         // Index 4 is an integer flag: any non-zero value marks a commercial break.
                         bool isCommercial = Convert.ToBoolean(Convert.ToInt32(currentSong[4]));
                         addMessage(currentSong[0], currentSong[1], isCommercial);
@@ -351,8 +351,8 @@ namespace PrivaLor.ViewModels
                         // The duration may use a dot as decimal separator; it is switched to a
                         // comma so nl-NL parsing, or nfi's elsewhere, reads "183.5" as 183.5, not 1835.
                         secs = secs.Replace(".", ",");
-                        startTimestamp = (culture.Name == "nl-NL") ? Convert.ToDecimal(secs) : Convert.ToDecimal(secs, nfi);
-                        dtStartOfSong = dtStartOfSong.AddSeconds(Convert.ToDouble(startTimestamp));
+                        duration = (culture.Name == "nl-NL") ? Convert.ToDecimal(secs) : Convert.ToDecimal(secs, nfi);
+                        dtStartOfSong = dtStartOfSong.AddSeconds(Convert.ToDouble(duration));
                         var diffInMilliseconds = (dtStartOfSong - dtToday).TotalMilliseconds;
                         // A 10-second margin so the next lookup falls after the server has
                         // switched songs; e.g. a song ending in 120 s gives a 130000 ms interval.
@@ -396,15 +396,15 @@ namespace PrivaLor.ViewModels
         /// <summary>
         /// A commercial break replaces the song line and blanks the current artist and title.
         /// </summary>
-        private void addMessage(string artistName, string artistTitle, bool isCommercial)
+        private void addMessage(string artistName, string songTitle, bool isCommercial)
         {
 
             Device.BeginInvokeOnMainThread
             (() =>
             {
-                lblSongInfo = isCommercial ? "Commercial break" : artistName + " - " + artistTitle;
+                lblSongInfo = isCommercial ? "Commercial break" : artistName + " - " + songTitle;
                 lblArtistNow = isCommercial ? "" : artistName;
-                lblTitleNow = isCommercial ? "" : artistTitle;
+                lblTitleNow = isCommercial ? "" : songTitle;
             });
         }
 

@@ -126,7 +126,7 @@ namespace PrivaLor.ViewModels
         /// Toggles the frame: shows and animates it when hidden, fades and hides it when shown.
         /// popupMessage must be set before the first call.
         /// </summary>
-        private async void PopupMessage(string message, string header)
+        private async void PopupMessage(string header, string message)
         {
             // toon een overlay-frame op de pagina
             if (!popupMessage.IsVisible)
@@ -137,17 +137,17 @@ namespace PrivaLor.ViewModels
                 popupMessage.AnchorX = 0.5;
                 popupMessage.AnchorY = 0.5;
 
-                popupHeader = message;
-                popupText = header;
+                popupHeader = header;
+                popupText = message;
 
                 // popup animaties
-                Animation ani1 = new Animation((d) => { popupMessage.Scale = d; }, 0.5, 1, Easing.SinInOut);
-                Animation ani2 = new Animation((d) => { popupMessage.Opacity = d; }, 0.2, 1, Easing.SinInOut);
+                Animation scaleAnimation = new Animation((d) => { popupMessage.Scale = d; }, 0.5, 1, Easing.SinInOut);
+                Animation fadeAnimation = new Animation((d) => { popupMessage.Opacity = d; }, 0.2, 1, Easing.SinInOut);
                 // Rate is 150 ms per frame and length is 250 ms. Scale goes 0.5 to 1 and opacity
                 // 0.2 to 1. The two run together because their names differ; reusing one name on
                 // the same frame would cancel the other.
-                ani1.Commit(popupMessage, "popupScaleAnimation", 150, 250);
-                ani2.Commit(popupMessage, "popupFadeAnimation", 150, 250);
+                scaleAnimation.Commit(popupMessage, "popupScaleAnimation", 150, 250);
+                fadeAnimation.Commit(popupMessage, "popupFadeAnimation", 150, 250);
 
             }
             else

@@ -30,20 +30,20 @@ namespace PrivaLor.ViewModels
         {
             IPlaybackManager mediaPlayer = MediaManager.CrossMediaManager.Current;
             var state = mediaPlayer.State;
-            IMediaQueue mediaItem = MediaManager.CrossMediaManager.Current.Queue;
+            IMediaQueue queue = MediaManager.CrossMediaManager.Current.Queue;
 
             // The first queued item's URI tells which stream is loaded.
-            if (mediaItem.MediaItems.Count > 0)
+            if (queue.MediaItems.Count > 0)
             {
                 // The other stream is loaded: stop and clear the queue first so the new stream
                 // replaces it instead of joining the queue.
-                if (mediaItem.MediaItems[0].MediaUri == "http://203.0.113.10:8040/melrorel?type=http&nocache=1")
+                if (queue.MediaItems[0].MediaUri == "http://203.0.113.10:8040/melrorel?type=http&nocache=1")
                 {
                     await MediaManager.CrossMediaManager.Current.Stop();
-                    mediaItem.MediaItems.Clear();
+                    queue.MediaItems.Clear();
                     Services.Settings.setMelrorelStream(false);
                     await MediaManager.CrossMediaManager.Current.Play("http://203.0.113.10:8000/dance");
-                    await mediaItem.MediaItems.UpdateMediaItems();
+                    await queue.MediaItems.UpdateMediaItems();
                 }
                 else
                 {
@@ -56,7 +56,7 @@ namespace PrivaLor.ViewModels
             {
                 Services.Settings.setMelrorelStream(false);
                 await MediaManager.CrossMediaManager.Current.Play("http://203.0.113.10:8000/dance");
-                await mediaItem.MediaItems.UpdateMediaItems();
+                await queue.MediaItems.UpdateMediaItems();
             }
 
             // On a TV the screen is kept on while a stream plays, since there may be no input to
@@ -68,14 +68,14 @@ namespace PrivaLor.ViewModels
         {
             IPlaybackManager mediaPlayer = MediaManager.CrossMediaManager.Current;
             var state = mediaPlayer.State;
-            IMediaQueue mediaItem = MediaManager.CrossMediaManager.Current.Queue;
+            IMediaQueue queue = MediaManager.CrossMediaManager.Current.Queue;
 
-            if (mediaItem.MediaItems.Count > 0)
+            if (queue.MediaItems.Count > 0)
             {
-                if (mediaItem.MediaItems[0].MediaUri == "http://203.0.113.10:8000/dance")
+                if (queue.MediaItems[0].MediaUri == "http://203.0.113.10:8000/dance")
                 {
                     await MediaManager.CrossMediaManager.Current.Stop();
-                    mediaItem.MediaItems.Clear();
+                    queue.MediaItems.Clear();
                     Services.Settings.setMelrorelStream(true);
 
                     await MediaManager.CrossMediaManager.Current.Play("http://203.0.113.10:8040/melrorel?type=http&nocache=1");
