@@ -37,10 +37,6 @@ namespace PrivaLor
             {
                 InitializeHttpClient();
 
-                DateTime currentDate = System.DateTime.Now;
-                int hour = currentDate.Hour;
-                int min = currentDate.Minute;
-
                 string base64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(query));
                 var content = new FormUrlEncodedContent(new[]
                 {
@@ -65,7 +61,7 @@ namespace PrivaLor
                 }
                 catch (Exception ex)
                 {
-                    await showMessage(ex.Message.ToString());
+                    await showMessage(ex.Message);
                     return null;
                 }
             }
@@ -84,10 +80,6 @@ namespace PrivaLor
                 return null;
             }
             DataTable table = new DataTable();
-
-            DateTime currentDate = System.DateTime.Now;
-            int hour = currentDate.Hour;
-            int min = currentDate.Minute;
 
             string base64 = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(query));
 
@@ -131,10 +123,8 @@ namespace PrivaLor
 
 
             DataTable table = new DataTable();
-            Dictionary<int, songName> list = new Dictionary<int, songName>();
 
-            string query = "";
-            query = "SELECT ID, artist, title, year, duration FROM songs ";
+            string query = "SELECT ID, artist, title, year, duration FROM songs ";
 
             search = search.Trim();
 
@@ -157,8 +147,6 @@ namespace PrivaLor
             }
             else
             {
-                List<int> Locations = new List<int>();
-
                 // Each word must match the artist, the title or the year.
                 string woorden = "";
                 foreach (string zoekwoord in zoekwoorden)
@@ -197,8 +185,7 @@ namespace PrivaLor
             {
                 string query = "SELECT artist, title, date_played, duration, song_type FROM history ORDER BY id DESC LIMIT 1;";
                 if (!privalor) { query = "SELECT artist, title, date_start AS date_played, duration, 0 AS song_type FROM songs_hardstyle ORDER BY id DESC LIMIT 1;"; }
-                DataTable dtInfo = new DataTable();
-                dtInfo = await this.getDataMusic(query);
+                DataTable dtInfo = await this.getDataMusic(query);
                 if (dtInfo.Rows.Count == 1)
                 {
                     songInfo.Add(dtInfo.Rows[0]["artist"].ToString()); //Artist name
@@ -244,8 +231,7 @@ namespace PrivaLor
 
                 string strQuery = "SELECT artist, title, date_played, duration, song_type FROM history WHERE song_type = 0 ORDER BY id DESC LIMIT 2;";
                 if (!privaLor) { strQuery = "SELECT artist, title FROM songs_hardstyle ORDER BY id DESC LIMIT 2;"; }
-                DataTable dtInfo = new DataTable();
-                dtInfo = await rs.getDataMusic(strQuery);
+                DataTable dtInfo = await rs.getDataMusic(strQuery);
                 for (int i = 0; i < dtInfo.Rows.Count; i++)
                 {
                     if (i == 0)
@@ -274,8 +260,6 @@ namespace PrivaLor
             }
             catch (Exception ex)
             {
-                string currError = ex.Message;
-
                 return songHistory;
             }
         }
@@ -331,11 +315,8 @@ namespace PrivaLor
 
         public async Task<bool> isPlayed(int id_song)
         {
-            string query = "";
-            query = "SELECT songID FROM (SELECT songID FROM queuelist ORDER BY ID DESC LIMIT 0, 30) TEMP WHERE songID = '" + id_song.ToString() + "' LIMIT 35;";
-            DataTable table = new DataTable();
-            RequestService rs = new RequestService();
-            table = await rs.getDataMusic(query);
+            string query = "SELECT songID FROM (SELECT songID FROM queuelist ORDER BY ID DESC LIMIT 0, 30) TEMP WHERE songID = '" + id_song.ToString() + "' LIMIT 35;";
+            DataTable table = await this.getDataMusic(query);
             if (table.Rows.Count > 0)
             {
                 return true; //ingequeued
@@ -346,11 +327,8 @@ namespace PrivaLor
 
         public async Task<bool> isRequested(int id_song)
         {
-            string query = "";
-            query = "SELECT * FROM requests WHERE songID = " + id_song.ToString() + " ORDER BY id DESC LIMIT 1;";
-            RequestService rs = new RequestService();
-            DataTable table = new DataTable();
-            table = await rs.getDataMusic(query);
+            string query = "SELECT * FROM requests WHERE songID = " + id_song.ToString() + " ORDER BY id DESC LIMIT 1;";
+            DataTable table = await this.getDataMusic(query);
 
             if (table.Rows.Count > 0)
             {
@@ -370,13 +348,10 @@ namespace PrivaLor
 
         public async Task<bool> isArtistPlayed(int id_song) //Methode om te kijken of de artiest meer dan 1 uur geleden gespeeld is.
         {
-            string query = "";
-            query = "SELECT r.songID, r.requested FROM `requests` r INNER JOIN songs s ON r.songID = s.ID WHERE artist LIKE CONCAT('%', (SELECT artist FROM songs WHERE ID = "
+            string query = "SELECT r.songID, r.requested FROM `requests` r INNER JOIN songs s ON r.songID = s.ID WHERE artist LIKE CONCAT('%', (SELECT artist FROM songs WHERE ID = "
                         + id_song.ToString() + "), '%') ORDER BY requested DESC LIMIT 1;";
 
-            RequestService rs = new RequestService();
-            DataTable table = new DataTable();
-            table = await rs.getDataMusic(query);
+            DataTable table = await this.getDataMusic(query);
 
             DateTime dateNow = System.DateTime.Now;
             if (table.Rows.Count > 0)
@@ -393,9 +368,8 @@ namespace PrivaLor
             //als laatste aanvraag meer dan 1 uur geleden, of nooit aangevraagd:
             query = "SELECT h.ID, h.date_played FROM `history` h WHERE artist LIKE CONCAT('%', (SELECT artist FROM songs WHERE ID = "
                         + id_song.ToString() + "), '%') ORDER BY date_played DESC LIMIT 1;";
-            RequestService rs2 = new RequestService();
 
-            table = await rs2.getDataMusic(query);
+            table = await this.getDataMusic(query);
 
             if (table.Rows.Count > 0)
             {
@@ -420,11 +394,9 @@ namespace PrivaLor
 
         public async Task<bool> requestSong(int id_song)
         {
-            string query = "";
-            query = "INSERT INTO requests (songID, username, userIP, message, requested, played) VALUES ('" + id_song.ToString() + "', 'Melrorel request', '{ipaddress}', '', NOW(), 0);";
+            string query = "INSERT INTO requests (songID, username, userIP, message, requested, played) VALUES ('" + id_song.ToString() + "', 'Melrorel request', '{ipaddress}', '', NOW(), 0);";
 
-            RequestService rs = new RequestService();
-            int aantal = await rs.InsertDataMusic(query);
+            int aantal = await this.InsertDataMusic(query);
             if (aantal == 1)
             {
                 return true;

@@ -46,14 +46,12 @@ namespace PrivaLor.MenuPages
             /* The function to load the news */
 
             //Declaration of the SQL Query 
-            string query = null;                                        //Declaration of the SQL query
-            query = "SELECT * FROM nieuws WHERE id_news = " + (newsId).ToString() + ";";        //The SQL query
+            string query = "SELECT * FROM nieuws WHERE id_news = " + (newsId).ToString() + ";";        //The SQL query
 
             RequestService requestService = new RequestService();       //Instance of the Class request to communicate with the database
 
             //Declaration of the data table
-            DataTable requestedData = new DataTable();      //Declaration of the data table
-            requestedData = await requestService.getDataWebsite(query);             //Perform the request, and await the result
+            DataTable requestedData = await requestService.getDataWebsite(query);             //Perform the request, and await the result
             
             if (requestedData?.Rows?.Count > 0)             //Check if the request has a result
             {

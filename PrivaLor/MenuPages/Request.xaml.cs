@@ -71,11 +71,10 @@ namespace PrivaLor.MenuPages
 
         private async void searchResult(string search)
         {
-            DataTable result = new DataTable();
             RequestService service = new RequestService();
             IList<songView> songs = searchSongs;
 
-            result = await service.SearchSong(search);
+            DataTable result = await service.SearchSong(search);
             int index = 0;
             // A newer search has started a fresh list since, so this search's late results are dropped.
             if (result != null && songs == searchSongs)
@@ -124,8 +123,7 @@ namespace PrivaLor.MenuPages
             // most ten rows, most requested first.
             string selectTopTenQuery = "SELECT s.id AS ID, s.title, s.artist, COUNT(s.ID) as cnt FROM songs s INNER JOIN requests r ON s.ID = r.songID GROUP BY s.ID, s.artist, s.title ORDER BY cnt DESC LIMIT 0, 10;";
             RequestService service = new RequestService();
-            DataTable result = new DataTable();
-            result = await service.getDataMusic(selectTopTenQuery);
+            DataTable result = await service.getDataMusic(selectTopTenQuery);
             int index = 0;
             if (result != null)
             {

@@ -50,14 +50,6 @@ namespace PrivaLor.ViewModels
         }
         public HomeViewModel()
         {
-            CultureInfo myCIintl = new CultureInfo("en-US");
-            myCIintl.NumberFormat.CurrencyDecimalDigits = 2;
-            myCIintl.NumberFormat.CurrencyDecimalSeparator = ".";
-            myCIintl.NumberFormat.CurrencyGroupSeparator = "";
-            myCIintl.NumberFormat.NumberDecimalDigits = 2;
-            myCIintl.NumberFormat.NumberDecimalSeparator = ".";
-            myCIintl.NumberFormat.NumberGroupSeparator = "";
-
             playedAt = DateTime.Now;
             dateNow = DateTime.Now;
 
@@ -158,8 +150,7 @@ namespace PrivaLor.ViewModels
                 isVisible = true;
                 string preQry = "SELECT * FROM programma WHERE weekdag = (SELECT weekday(NOW()) + 1 AS weekdag) AND ((SELECT current_time()) BETWEEN start AND stop);";
                 RequestService service = new RequestService();
-                DataTable dataTable = new DataTable();
-                dataTable = await service.getDataWebsite(preQry);
+                DataTable dataTable = await service.getDataWebsite(preQry);
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
                     string fotoKlant = dataTable.Rows[0]["foto"].ToString() != "" ? dataTable.Rows[0]["foto"].ToString() : "unkown-person.gif";
@@ -180,8 +171,7 @@ namespace PrivaLor.ViewModels
             "(TIME_TO_SEC(DATE_FORMAT(DATE_ADD(date_played, INTERVAL (duration) SECOND), '%Y-%c-%d %H:%i:%s')) - TIME_TO_SEC(NOW()) + " + timeForServerDelay.ToString() + ") AS remaining " +
             "FROM history WHERE song_type = 0 ORDER BY date_played DESC " + (totalSongs == 0 ? "LIMIT 5;" : "LIMIT " + totalSongs.ToString() + ";");
             RequestService service = new RequestService();
-            DataTable dataTable = new DataTable();
-            dataTable = await service.getDataMusic(preQry);
+            DataTable dataTable = await service.getDataMusic(preQry);
             if (dataTable != null)
             {
                 songTimer.Stop();

@@ -187,8 +187,7 @@ namespace PrivaLor.ViewModels
         /// </summary>
         private async System.Threading.Tasks.Task SetSongHistory()
         {
-            SongHistory songHistory = new SongHistory();
-            songHistory = await RequestService.GetSongHistory(Services.Settings.MelrorelStream());
+            SongHistory songHistory = await RequestService.GetSongHistory(Services.Settings.MelrorelStream());
 
             lblArtistNow = songHistory.CurrentArtist != null ? songHistory.CurrentArtist : "";
             lblTitleNow = songHistory.CurrentTitle != null ? songHistory.CurrentTitle : "";
@@ -318,8 +317,7 @@ namespace PrivaLor.ViewModels
 
 
                 RequestService requestService = new RequestService();
-                List<string> currentSong = new List<string>();
-                currentSong = await requestService.GetCurrentSong(Services.Settings.MelrorelStream());
+                List<string> currentSong = await requestService.GetCurrentSong(Services.Settings.MelrorelStream());
                 DateTime dtToday = DateTime.Now;
                 DateTime dtStartOfSong = DateTime.Now;
 
@@ -327,8 +325,8 @@ namespace PrivaLor.ViewModels
                 {
                     // Index 0 is the artist and index 1 the title, as addMessage below receives them;
                     // any non-empty list must hold at least two entries or this throws.
-                    MediaManager.CrossMediaManager.Current.Queue.Current.Title = currentSong.Count > 0 ? currentSong[1].ToString() : "Geen data";
-                    MediaManager.CrossMediaManager.Current.Queue.Current.Artist = currentSong.Count > 0 ? currentSong[0].ToString() : "Geen data";
+                    MediaManager.CrossMediaManager.Current.Queue.Current.Title = currentSong.Count > 0 ? currentSong[1] : "Geen data";
+                    MediaManager.CrossMediaManager.Current.Queue.Current.Artist = currentSong.Count > 0 ? currentSong[0] : "Geen data";
 
                     if (currentSong.Count > 0)
                     {
@@ -347,7 +345,7 @@ namespace PrivaLor.ViewModels
                         // Index 2 is the song start time and index 3 its duration in seconds, so
                         // start plus duration gives the expected end.
                         dtStartOfSong = Convert.ToDateTime(currentSong[2]);
-                        var secs = currentSong[3].ToString();
+                        var secs = currentSong[3];
                         // The duration may use a dot as decimal separator; it is switched to a
                         // comma so nl-NL parsing, or nfi's elsewhere, reads "183.5" as 183.5, not 1835.
                         secs = secs.Replace(".", ",");

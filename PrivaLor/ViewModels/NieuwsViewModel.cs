@@ -27,8 +27,7 @@ namespace PrivaLor.ViewModels
             string query = "SELECT * FROM nieuws ORDER BY date_entered DESC LIMIT 20;";
 
             RequestService rs = new RequestService();
-            DataTable dt = new DataTable();
-            dt = await rs.getDataWebsite(query);
+            DataTable dt = await rs.getDataWebsite(query);
 
             // A null table or an empty result leaves showNews empty without an error.
             if(dt?.Rows?.Count > 0)

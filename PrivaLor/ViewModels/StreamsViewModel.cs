@@ -28,8 +28,6 @@ namespace PrivaLor.ViewModels
 
         private async void streamHardstyle()
         {
-            IPlaybackManager mediaPlayer = MediaManager.CrossMediaManager.Current;
-            var state = mediaPlayer.State;
             IMediaQueue queue = MediaManager.CrossMediaManager.Current.Queue;
 
             // The first queued item's URI tells which stream is loaded.
